@@ -1,0 +1,41 @@
+using System.IO;
+using Android.Content;
+using Android.Runtime;
+using Android.Views;
+using Java.Lang;
+
+namespace DORREZO
+{
+	public static class Helpers
+	{
+		public static LayoutInflater GetLayoutInflater (this Context context)
+		{
+			// GetSystemService returns a Java object, so JavaCast gives the managed
+			// LayoutInflater.
+			return context.GetSystemService (Context.LayoutInflaterService).JavaCast<LayoutInflater> ();
+		}
+
+		public static bool IsDirectory (this FileSystemInfo fsi)
+		{
+			// null counts as not a directory, so IsFile returns true for null.
+			if (fsi == null)
+				return false;
+			return (fsi.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+		}
+
+		public static bool IsFile (this FileSystemInfo fsi)
+		{
+			return !IsDirectory (fsi);
+		}
+
+		public static bool IsVisible (this FileSystemInfo fsi)
+		{
+			// null counts as not visible.
+			if (fsi == null)
+				return false;
+			return !((fsi.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden);
+		}
+	}
+
+
+}
