@@ -525,7 +525,7 @@ namespace DORREZO
                 MjpegDecoder mjpeg = new MjpegDecoder();
                 mjpeg.FrameReady += mjpeg_FrameReady;
                 mjpeg.Error += mjpeg_Error;
-                mjpeg.ParseStream(new System.Uri("http://192.168.1.1/640x480"));
+                mjpeg.ParseStream(new System.Uri(System.Environment.GetEnvironmentVariable("DORREZO_PA250_URL") ?? "http://192.168.1.1/640x480"));
             }else if(PA255)
             {
                 imgdec = new ImageDecoder();
@@ -611,12 +611,13 @@ namespace DORREZO
                         resultstable.Visibility = ViewStates.Visible;
                         live = false;
                     }
-                    else if (PA250 == true)
+                    else
                     {
                         textResults1.Text = "Analyzing";
                         live = false;
-                        // For the PA250 stream, setting first with live false makes
-                        // mjpeg_FrameReady analyse the next frame that arrives, once.
+                        // For the PA250 stream and the direct camera, setting first with live
+                        // false makes mjpeg_FrameReady or cameraFrameReady analyse the next frame
+                        // that arrives, once.
                         first = true;
                         save_image = false;
                         textResults1.SetTextColor(Color.White);
@@ -669,7 +670,7 @@ namespace DORREZO
                         save_image = false;
                         imagesaved = false;
                     }
-                    else if (PA250 == true)
+                    else
                     {
                         savefilename.Text = "";
                         live = true;
@@ -873,6 +874,7 @@ namespace DORREZO
             // that is how the permission reply is routed to UsbBroadcastReceiver.
             mPermissionIntent = PendingIntent.GetBroadcast(this, 0, new Intent("com.milalio.RENRODEX.USB_PERMISSION"), 0);
             InitalizeUSBInterface();
+            StartActivity(new Intent(this, typeof(SplashActivity)));
         }
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)

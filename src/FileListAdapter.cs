@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Android.Content;
 using Android.Content.PM;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;

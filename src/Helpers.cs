@@ -28,6 +28,18 @@ namespace DORREZO
 			return !IsDirectory (fsi);
 		}
 
+		public static int Find (this byte[] array, byte[] pattern)
+		{
+			for (int i = 0; i + pattern.Length <= array.Length; i++) {
+				int j = 0;
+				while (j < pattern.Length && array [i + j] == pattern [j])
+					j++;
+				if (j == pattern.Length)
+					return i;
+			}
+			return -1;
+		}
+
 		public static bool IsVisible (this FileSystemInfo fsi)
 		{
 			// null counts as not visible.

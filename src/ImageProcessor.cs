@@ -5,21 +5,17 @@ using Android.OS;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Runtime;
 using Android.Content.Res;
 using Android.Util;
-using Android.Provider;
 
 using Android.Widget;
 using Android.Views.Animations;
 
 using Emgu.CV;
 using Emgu.CV.CvEnum;
-using Emgu.CV.Cvb;
 using Emgu.CV.Structure;
-using Emgu.CV.UI;
 
 using Point = System.Drawing.Point;
 using PointF = System.Drawing.PointF;

@@ -10,7 +10,6 @@ using Android.Widget;
 using Android.Graphics;
 using System.Runtime.InteropServices;
 using Android.Media;
-using Android.Graphics.Drawables;
 using Android.Hardware;
 using Java.Lang;
 using Java.IO;
@@ -18,7 +17,6 @@ using Exception = System.Exception;
 using Math = System.Math;
 using Emgu.CV.CvEnum;
 using System.Diagnostics;
-using Emgu.CV.Tracking;
 
 using Android.Util;
 using Emgu.CV.Structure;

@@ -10,7 +10,6 @@ using Emgu.CV.Structure;
 using Android.App;
 using System.IO;
 using System.Drawing;
-using Android.InputMethodServices;
 using Android.Views;
 using Android.Content;
 
@@ -129,6 +128,7 @@ namespace DORREZO
                         }
                     } //<--loop set to go on for ever unless user presses something.
                 execute = false;
+                receivingUDPClient.Close();
                 if (Analyzing)
                 {
                     Analyzing = false;
@@ -371,7 +371,7 @@ namespace DORREZO
                     return;
                 }
 
-                HighResSocket.Connect(IPAddress.Parse("10.10.0.1"), 5556);
+                HighResSocket.Connect(IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5556);
                 
 
             }
@@ -394,12 +394,7 @@ namespace DORREZO
                 };
 
 
-                IAsyncResult result = wrappedAction.BeginInvoke(null, null);
-                if (result.AsyncWaitHandle.WaitOne(timeoutMilliseconds))
-                {
-                    
-                    wrappedAction.EndInvoke(result);
-                }
+                System.Threading.Tasks.Task.Run(wrappedAction).Wait(timeoutMilliseconds);
                 
             }
             
@@ -411,7 +406,7 @@ namespace DORREZO
         object ASYNCconnect(String arg)
     {
             highressocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            highressocket.Connect(IPAddress.Parse("10.10.0.1"), 5556);
+            highressocket.Connect(IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5556);
             return (arg);
     }
     }

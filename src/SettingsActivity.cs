@@ -6,7 +6,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
-using Android.InputMethodServices;
 using Android.Views.InputMethods;
 using Android.Views;
 

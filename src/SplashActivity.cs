@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using Android.Media;
-using Android.Graphics.Drawables;
 using Android.Hardware;
 using Java.Lang;
 using Java.IO;
@@ -15,14 +14,11 @@ using Exception = System.Exception;
 using Math = System.Math;
 using Emgu.CV.CvEnum;
 using System.Diagnostics;
-using Emgu.CV.Tracking;
 using System.Threading;
 
 using Android.Util;
 using Emgu.CV;
-using Emgu.CV.UI;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using System.Drawing;
 
 namespace DORREZO

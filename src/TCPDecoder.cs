@@ -14,7 +14,6 @@ using Android.Views;
 using System.Text;
 using Android.Runtime;
 using System.Drawing;
-using Android.InputMethodServices;
 
 namespace DORREZO
 {
@@ -105,11 +104,11 @@ namespace DORREZO
                                 streamstarted = false;
                                 Thread.Sleep(1000);
                                 receivingTCPClient = new TcpClient();
-                                receivingTCPClient.Connect(IPAddress.Parse("10.10.0.1"), 5003);
+                                receivingTCPClient.Connect(IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5003);
                             }
                             else if(!receivingTCPClient.Connected)
                             {
-                                receivingTCPClient.Connect(IPAddress.Parse("10.10.0.1"), 5003);
+                                receivingTCPClient.Connect(IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5003);
 
                             }
                         }
@@ -463,7 +462,7 @@ namespace DORREZO
         object ASYNCconnect(String arg)
         {
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(IPAddress.Parse("10.10.0.1"), 5556);
+            socket.Connect(IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5556);
             return (arg);
         }
     }

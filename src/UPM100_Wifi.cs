@@ -269,8 +269,8 @@ namespace DORREZO
 				ProtocolType.Tcp);  
 			socketwave = new Socket (AddressFamily.InterNetwork, SocketType.Stream,
 				ProtocolType.Tcp);
-			IAsyncResult conn = socket.BeginConnect (IPAddress.Parse("10.10.0.1"), 5000, null, null);
-			IAsyncResult waveconn = socketwave.BeginConnect (IPAddress.Parse("10.10.0.1"), 5001, null, null);
+			IAsyncResult conn = socket.BeginConnect (IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5000, null, null);
+			IAsyncResult waveconn = socketwave.BeginConnect (IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5001, null, null);
 			bool success = conn.AsyncWaitHandle.WaitOne(3000, true);
 			bool successwave = waveconn.AsyncWaitHandle.WaitOne(3000, true);
 			if(success && successwave){
@@ -289,8 +289,8 @@ namespace DORREZO
 				ProtocolType.Tcp);  
 			socketwave = new Socket (AddressFamily.InterNetwork, SocketType.Stream,
 				ProtocolType.Tcp);
-			socket.Connect (IPAddress.Parse("10.10.0.1"), 5000);
-			socketwave.Connect (IPAddress.Parse("10.10.0.1"), 5001);
+			socket.Connect (IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5000);
+			socketwave.Connect (IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5001);
 			return arg;
 
 		}
@@ -459,7 +459,7 @@ namespace DORREZO
 				if (DORREZOActivity.UPMreading.Text.Contains ("dBm")) {
 
 					string detect = DORREZOActivity.UPMreading.Text;
-					detect = detect.Replace ("dBm", "");
+					detect = detect.Substring (0, detect.IndexOf ("dBm"));
 					UPMreference = Convert.ToDouble (detect);
 					isdbm = "dB";
 				}

@@ -7,14 +7,12 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;      // For Android Bitmap class.
 using Android.Media;
-using Android.Graphics.Drawables;
 using Android.Hardware;
 using Java.Lang;
 using Java.IO;
 using Exception = System.Exception;
 using Math = System.Math;
 using Emgu.CV.CvEnum;
-using Emgu.CV.Tracking;
 
 using Android.Util;
 
