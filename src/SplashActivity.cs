@@ -14,6 +14,7 @@ using Exception = System.Exception;
 using Math = System.Math;
 using Emgu.CV.CvEnum;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 using System.Threading;
 
 using Android.Util;

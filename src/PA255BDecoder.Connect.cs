@@ -1,0 +1,23 @@
+using System;
+using System.Threading.Tasks;
+
+namespace DORREZO
+{
+    public partial class PA255BDecoder
+    {
+        /// <summary>
+        /// Connects the control socket through ASYNCconnect, waiting at most 3 s. A refused
+        /// connection or a camera that does not answer in time throws to the caller.
+        /// </summary>
+        object ConnectToCamera(string arg)
+        {
+            WorkDelegate work = ASYNCconnect;
+            Task<object> connect = Task.Run(() => work(arg));
+            if (!connect.Wait(3000))
+            {
+                throw new TimeoutException("Camera did not answer within 3 s");
+            }
+            return connect.Result;
+        }
+    }
+}
