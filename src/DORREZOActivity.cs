@@ -911,6 +911,8 @@ namespace DORREZO
                         isdbm = "dBm";
                         upmclass.dbordbm("dBm");
                         upmclass.resetreference();
+                        // The meter may be at another wavelength now: the first frame sets it again.
+                        upmclass.CurrentWavelength = 10;
 
                         UPMconnected = true;
                         System.Threading.ThreadPool.QueueUserWorkItem((o) => upmclass.getPMReading(connection, endpoint, UPMreading));
