@@ -30,14 +30,7 @@ namespace DORREZO
 
 		public static int Find (this byte[] array, byte[] pattern)
 		{
-			for (int i = 0; i + pattern.Length <= array.Length; i++) {
-				int j = 0;
-				while (j < pattern.Length && array [i + j] == pattern [j])
-					j++;
-				if (j == pattern.Length)
-					return i;
-			}
-			return -1;
+			return System.MemoryExtensions.IndexOf (new System.ReadOnlySpan<byte> (array), pattern);
 		}
 
 		public static bool IsVisible (this FileSystemInfo fsi)

@@ -13,11 +13,12 @@ namespace DORREZO
         {
             WorkDelegate work = ASYNCconnect;
             Task<object> connect = Task.Run(() => work(arg));
-            if (!connect.Wait(3000))
+            if (!((IAsyncResult)connect).AsyncWaitHandle.WaitOne(3000))
             {
                 throw new TimeoutException("Camera did not answer within 3 s");
             }
-            return connect.Result;
+            // Rethrows the connect's own exception rather than an AggregateException.
+            return connect.GetAwaiter().GetResult();
         }
     }
 }
