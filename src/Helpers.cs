@@ -33,6 +33,15 @@ namespace DORREZO
 			return System.MemoryExtensions.IndexOf (new System.ReadOnlySpan<byte> (array), pattern);
 		}
 
+		// Runs work on a pool thread and waits at most timeout ms; its own exception reaches the caller.
+		public static object RunWithTimeout (System.Func<string, object> work, string arg, int timeout)
+		{
+			var task = System.Threading.Tasks.Task.Run (() => work (arg));
+			if (!((System.IAsyncResult)task).AsyncWaitHandle.WaitOne (timeout))
+				throw new System.TimeoutException ();
+			return task.GetAwaiter ().GetResult ();
+		}
+
 		public static bool IsVisible (this FileSystemInfo fsi)
 		{
 			// null counts as not visible.
