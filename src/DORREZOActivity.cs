@@ -88,7 +88,7 @@ namespace DORREZO
         private TextView textResults35;
 
 
-        private System.Drawing.Rectangle zoomedimage = new System.Drawing.Rectangle(32, 24, endpointx, endpointy);
+        private System.Drawing.Rectangle zoomedimage = System.Drawing.Rectangle.FromLTRB(32, 24, endpointx, endpointy);
 
 
         private static TextView results;
@@ -272,6 +272,8 @@ namespace DORREZO
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            // The event is static: a destroyed screen must not take the next frame to analyse.
+            inSpecService.FrameReady -= cameraFrameReady;
             live = false;
             first = false;
             save_image = false;
