@@ -241,7 +241,7 @@ namespace DORREZO
                             String statusCode = "nothing";
                             ti.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 1, ref statusCode);
 
-                            if (mainlabel.Text != "Image not clear or not focused" && mainlabel.Text != "Image is not sufficiently centered. Please center and try again.")
+                            if (mainlabel.Text != "Image is too dirty or not focused" && mainlabel.Text != "Image is not suffiecently centered")
                             {
 
                                 var drawable = croppedimage.Bitmap;
