@@ -57,6 +57,10 @@ namespace DORREZO
         public static UsbManager mUsbManager;
         public static PendingIntent mPermissionIntent;
         public static UsbInterface intf;
+        // Registered in InitalizeUSBInterface and on the first resume that re-sends the attach;
+        // both are unregistered at destroy.
+        private BroadcastReceiver usbReceiver;
+        private BroadcastReceiver localUsbReceiver;
 
         private const int IMG_WIDTH = 640;
         private const int IMG_HEIGHT = 480;
@@ -274,6 +278,9 @@ namespace DORREZO
             base.OnDestroy();
             // The event is static: a destroyed screen must not take the next frame to analyse.
             inSpecService.FrameReady -= cameraFrameReady;
+            UnregisterReceiver(usbReceiver);
+            if (localUsbReceiver != null)
+                LocalBroadcastManager.GetInstance(this).UnregisterReceiver(localUsbReceiver);
             live = false;
             first = false;
             save_image = false;
@@ -323,10 +330,12 @@ namespace DORREZO
 
                         IntentFilter filter = new IntentFilter();
                         filter.AddAction(UsbManager.ActionUsbDeviceAttached);
-                        BroadcastReceiver mUsbReceiver = new UsbBroadcastReceiver();
-                        // A new receiver is registered on every resume that reaches here, and none
-                        // is unregistered in this class.
-                        LocalBroadcastManager.GetInstance(this).RegisterReceiver(mUsbReceiver, filter);
+                        // One receiver serves every resume that reaches here.
+                        if (localUsbReceiver == null)
+                        {
+                            localUsbReceiver = new UsbBroadcastReceiver();
+                            LocalBroadcastManager.GetInstance(this).RegisterReceiver(localUsbReceiver, filter);
+                        }
                         LocalBroadcastManager.GetInstance(this).SendBroadcast(intentInterstitial);
                     }
                 }
@@ -896,7 +905,9 @@ namespace DORREZO
             else if (resultCode == Result.Ok && requestCode == 1)
             {
                 ChangedPMSettings = data.GetBooleanExtra("UPM", false);
-                if (ChangedPMSettings)
+                // A meter unplugged while the settings screen was open is left to the detach
+                // receiver, which has already shown "No UPM".
+                if (ChangedPMSettings && device != null)
                 {
                     // The settings screen had the meter, so the interface is claimed again (force
                     // = true). The unit is reset to dBm and the reference cleared, because
@@ -905,7 +916,7 @@ namespace DORREZO
                     intf = device.GetInterface(0);
                     endpoint = intf.GetEndpoint(0);
                     endpointwrite = intf.GetEndpoint(1);
-                    var result2 = connection.ClaimInterface(intf, true);
+                    var result2 = connection != null && connection.ClaimInterface(intf, true);
 
                     if (connection != null && result2 != false)
                     {
@@ -1059,7 +1070,7 @@ namespace DORREZO
                 writer.Close();
 
             }
-            else if (requestCode == 3)
+            else if (resultCode == Result.Ok && requestCode == 3)
             {
                 singleMode = data.GetBooleanExtra("singleMode", true);
                 selection = data.GetIntExtra("selection", 1);
@@ -1161,6 +1172,7 @@ namespace DORREZO
                         imagewithstamp.DestroyDrawingCache();
 
                         FileOutputStream outStream = new FileOutputStream(filename);
+                        outStream.Close();
                         //if image viwer is the visible view, we need to save that one differently
                         if (Resources.Configuration.Orientation == Android.Content.Res.Orientation.Portrait)
                         {
@@ -1299,6 +1311,7 @@ namespace DORREZO
                     catch (Exception)
                     {
                         Log.WriteLine(LogPriority.Warn, "RENRODEX", "ERRRROOORRRRRR");
+                        Toast.MakeText(this, @"IMAGE NOT SAVED.", ToastLength.Short).Show();
                     }
                 }
             }else{
@@ -1331,6 +1344,7 @@ namespace DORREZO
                 imagewithstamp.DestroyDrawingCache();
 
                 FileOutputStream outStream = new FileOutputStream(filename);
+                outStream.Close();
 
                 if (Resources.Configuration.Orientation == Android.Content.Res.Orientation.Portrait)
                 {
@@ -1448,6 +1462,7 @@ namespace DORREZO
             catch (Exception)
             {
                 Log.WriteLine(LogPriority.Warn, "RENRODEX", "ERRRROOORRRRRR");
+                Toast.MakeText(this, @"IMAGE NOT SAVED.", ToastLength.Short).Show();
             }
           
         }
@@ -1523,6 +1538,7 @@ namespace DORREZO
                         {
 
                             FileOutputStream outStream = new FileOutputStream(filename);
+                            outStream.Close();
                             image1c.Save(filename);
                             Toast.MakeText(this, "Image Saved Successfully", ToastLength.Short).Show();
                         }
@@ -1678,8 +1694,8 @@ namespace DORREZO
             filter.AddAction(UsbManager.ActionUsbDeviceAttached);
             filter.AddAction(UsbManager.ActionUsbDeviceDetached);
             filter.AddAction("com.milalio.RENRODEX.USB_PERMISSION");
-            BroadcastReceiver mUsbReceiver = new UsbBroadcastReceiver();
-            RegisterReceiver(mUsbReceiver, filter);
+            usbReceiver = new UsbBroadcastReceiver();
+            RegisterReceiver(usbReceiver, filter);
 
             return true;
         }

@@ -34,7 +34,11 @@ namespace DORREZO
             {
                 buffer = receivingUDPClient.Receive(ref endpoint);
 
-                returnImage = BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length);
+                // A datagram that does not decode is passed over; the last frame stays.
+                Bitmap decoded = BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length);
+                if (decoded == null)
+                    continue;
+                returnImage = decoded;
 
                 this.RunOnUiThread(() =>
                     {

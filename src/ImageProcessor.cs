@@ -776,7 +776,7 @@ namespace DORREZO
 					
 					averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0, 0);
 					
-					// TWILIGHT_ZONE_THRESHOLD is 100, so this pass has room for labels 1 to 99.
+					// Fresh sizes for this pass; the scan grows the array to its 400 labels.
 					defectsize = new int[TWILIGHT_ZONE_THRESHOLD];
 					countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0, 400);
 					
@@ -1655,7 +1655,7 @@ namespace DORREZO
 
 			bmp.Recycle();
 
-			}catch(Exception ex){Console.Write(ex.Message);}
+			}catch(Exception ex){Console.Write(ex.Message); bmp.Recycle();}
 
 			return 0;
         }
@@ -1768,6 +1768,11 @@ namespace DORREZO
 			defectsImage.SetZero();
             
 			Bgr defectColor = new Bgr(0, 255, 0);
+            
+			// Labels index defectsize directly, so it is grown to hold maxDefects labels; the
+			// sizes already counted, such as the first contact ring's, are kept.
+			if (defectsize.Length <= maxDefects)
+				Array.Resize(ref defectsize, maxDefects + 1);
             
 			int octantMaskValue = 0;
             

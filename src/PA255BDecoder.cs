@@ -101,6 +101,7 @@ namespace DORREZO
                 catch (Exception)
                 {
                     Console.WriteLine("Cannot Connect to Camera");
+                    receivingUDPClient.Close();
                     return;
                 }
 
@@ -111,7 +112,11 @@ namespace DORREZO
                         {
                         buffer = receivingUDPClient.Receive(ref endpoint);
 
-                        returnImage = BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length);
+                        // A datagram that does not decode is passed over; the last frame stays.
+                        Bitmap decoded = BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length);
+                        if (decoded == null)
+                            continue;
+                        returnImage = decoded;
 
 
                         RunOnUiThread(() =>
@@ -280,8 +285,9 @@ namespace DORREZO
                 TRASH = new byte[36];
                 try
                 {
-                    highressocket.Receive(TRASH);
-                    TrashString = Encoding.ASCII.GetString(TRASH);
+                    // A closed connection reads 0 bytes, which ends the loop.
+                    int received = highressocket.Receive(TRASH);
+                    TrashString = Encoding.ASCII.GetString(TRASH, 0, received);
                 }
                 catch (Exception)
                 {

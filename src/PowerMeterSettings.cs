@@ -57,10 +57,13 @@ namespace DORREZO
 			}
 
 			// Codes 0 to 3 map to 850, 1310, 1490 and 1550. The activity closes only if the write
-			// completes, and otherwise stays open with the interface still claimed.
+			// completes, and otherwise stays open with the interface still claimed. With no
+			// connection opened, they do nothing.
 			FindViewById<Button> (Resource.Id.set850).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (0);
 				bytes644.Put(3, newvaluesbyte);
+				if (connection == null)
+					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
 				Request1.Queue(bytes644, 64);	
@@ -77,6 +80,8 @@ namespace DORREZO
 			FindViewById<Button> (Resource.Id.set1310).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (1);
 				bytes644.Put(3, newvaluesbyte);
+				if (connection == null)
+					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
 				Request1.Queue(bytes644, 64);	
@@ -92,6 +97,8 @@ namespace DORREZO
 			FindViewById<Button> (Resource.Id.set1490).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (2);
 				bytes644.Put(3, newvaluesbyte);
+				if (connection == null)
+					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
 				Request1.Queue(bytes644, 64);	
@@ -108,6 +115,8 @@ namespace DORREZO
 			FindViewById<Button> (Resource.Id.set1550).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (3);
 				bytes644.Put(3, newvaluesbyte);
+				if (connection == null)
+					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
 				Request1.Queue(bytes644, 64);	
@@ -123,12 +132,21 @@ namespace DORREZO
 
 			// Cancel returns the same result as a change, so the caller cannot tell them apart.
 			FindViewById<Button> (Resource.Id.cancelsettings).Click+= (object sender, EventArgs e) => {
-				connection.ReleaseInterface(intf);
+				connection?.ReleaseInterface(intf);
 				var intent = new Intent ();
 				intent.PutExtra ("UPM", true);
 				SetResult (Result.Ok, intent);
 				Finish ();
 			};
+		}
+
+		// The screen's own connection is closed, which also lets go of the interface if no button
+		// released it.
+		protected override void OnDestroy ()
+		{
+			base.OnDestroy ();
+			if (connection != null)
+				connection.Close ();
 		}
 	}
 }

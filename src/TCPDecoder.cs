@@ -90,8 +90,9 @@ namespace DORREZO
                             }
                         });
 
+                        // Waits about 4.5 s for the camera's "stream started" before giving up.
                         int streamsstartdedcounter = 0;
-                        while (!streamstarted)
+                        while (!streamstarted && streamsstartdedcounter < 10)
                         {
                             Thread.Sleep(streamsstartdedcounter * 100);
                             streamsstartdedcounter += 1;
@@ -214,6 +215,9 @@ namespace DORREZO
                                 }
                             }
                         }
+                        else
+                            // No frame start in this block: the next block is read.
+                            srAI = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
                     } //<--loop set to go on for ever unless user presses something.
                 }
                 catch (IOException)
@@ -367,8 +371,9 @@ namespace DORREZO
                 TRASH = new byte[36];
                 try
                 {
-                    socket.Receive(TRASH);
-                    TrashString = Encoding.ASCII.GetString(TRASH);
+                    // A closed connection reads 0 bytes, which ends the loop.
+                    int received = socket.Receive(TRASH);
+                    TrashString = Encoding.ASCII.GetString(TRASH, 0, received);
                 }
                 catch (Exception)
                 {

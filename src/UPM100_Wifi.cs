@@ -10,6 +10,7 @@ using System.Text;
 using Java.Nio;
 using System.Collections.Generic;
 using System.Threading;
+using System.Globalization;
 
 namespace DORREZO
 {
@@ -56,6 +57,7 @@ namespace DORREZO
 			try{
 				if(socket == null){
 					ConnectToUPM2();
+					execute = true;
 				}
 				else if(socket.Connected == true) {
 					execute = true;
@@ -81,6 +83,8 @@ namespace DORREZO
 						// makes the next call open new ones.
 						if (received == 0) {
 							RunOnUiThread(() => UPMReading.Text = "No UPM"); 
+							socket?.Close();
+							socketwave?.Close();
 							socket = null;
 							socketwave = null;
 							break;
@@ -99,9 +103,9 @@ namespace DORREZO
 
 							if (wavelengthint != CurrentWavelength) {
 
-								// The first frame adopts whatever the meter reports, without
-								// sending anything back.
-								if (CurrentWavelength == 10) {
+								// The first frame adopts the meter's code when it is 0 to 3,
+								// without sending anything back.
+								if (CurrentWavelength == 10 && wavelengthint >= 0 && wavelengthint <= 3) {
 									CurrentWavelength = wavelengthint;
 									if (CurrentWavelength == 0) {
 										WavelengthString = " λ 850";
@@ -143,7 +147,7 @@ namespace DORREZO
 							} else {
 								// Text that is not a number throws. The catch below then drops
 								// both sockets and ends the loop.
-								double value = Convert.ToDouble (upmreading);
+								double value = Convert.ToDouble (upmreading, CultureInfo.InvariantCulture);
 								// Frames 1 to 10 are summed, and the 11th only triggers the
 								// display. For example, ten readings of -20.00 show -20.00 dBm, or
 								// 15.00 dB against a reference of -5.00.
@@ -187,6 +191,8 @@ namespace DORREZO
 					}
 					catch(Exception){
 						RunOnUiThread(() => UPMReading.Text = "No UPM"); 
+						socket?.Close();
+						socketwave?.Close();
 						socket = null;
 						socketwave = null;
 						execute = false;
@@ -242,6 +248,8 @@ namespace DORREZO
 			}
 			catch(Exception){
 				RunOnUiThread(() => UPMReadingLabel.Text = "No UPM"); 
+				socket?.Close();
+				socketwave?.Close();
 				socket = null;
 				socketwave = null;
 				execute = false;
@@ -379,7 +387,7 @@ namespace DORREZO
 						if (value.Contains ("1") || value.Contains ("2") || value.Contains ("3") ||
 							value.Contains ("4") || value.Contains ("5") || value.Contains ("6") ||
 							value.Contains ("7") || value.Contains ("8") || value.Contains ("9")) {
-							double dbDouble = Convert.ToDouble (value);
+							double dbDouble = Convert.ToDouble (value, CultureInfo.InvariantCulture);
 							if (UPMreadingcount >= 0 && UPMreadingcount < 10) {
 								UPMreadingtotal = dbDouble + UPMreadingtotal;
 								UPMreadingcount++;
@@ -406,6 +414,7 @@ namespace DORREZO
 						System.Threading.Thread.Sleep (1000);
 						threadsleeping = true;
 					}
+					Request.Close();
 				} catch (Exception) {
 					Console.WriteLine ("Error Occured reading device");
 					DORREZO.DORREZOActivity.UPMconnected = false;
@@ -433,6 +442,7 @@ namespace DORREZO
 				if(DORREZOActivity.connection.RequestWait() == Request1){
 					Console.WriteLine("Wavelength change request sent");
 				}
+				Request1.Close();
 			}
 			catch(Exception){
 				Console.WriteLine ("Error occured while changing wavelength");

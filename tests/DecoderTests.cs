@@ -99,6 +99,31 @@ namespace DORREZO.Tests
         }
 
         [Fact]
+        public void TcpDecoderGivesUpOnACameraThatNeverStartsItsStream()
+        {
+            App.Setting("IMAGEPROC_PICTURE", null);
+            App.Start("HomeNetwork");
+            var image = View<ImageView>(Resource.Id.imageView);
+            var main = View<TextView>(Resource.Id.textResults1);
+            // The PA255B stand-in takes the control connection but never answers "startj".
+            using var camera = new Pa255bCamera(Pictures.Jpeg(Pictures.Fibre()));
+            camera.Start();
+            var decoder = new TCPDecoder();
+            decoder.StreamExecute(true);
+            var done = Queue(() => decoder.GetImage(image, main, main, main, main, main));
+            try
+            {
+                Assert.True(done.Wait(10000), "the wait for the stream ends");
+                Host.WaitIdle();
+                Assert.Contains("\"Cannot Connect to Camera\"", Host.Show());
+            }
+            finally
+            {
+                decoder.EndStream();
+            }
+        }
+
+        [Fact]
         public void ImageDecoderShowsDatagramsAndGradesTheLast()
         {
             App.Setting("IMAGEPROC_PICTURE", null);
@@ -118,6 +143,10 @@ namespace DORREZO.Tests
             try
             {
                 Assert.True(App.Until(() => Shown(image) == (720, 540)), "datagrams shown at the screen's width");
+                using (var udp = new UdpClient())
+                    udp.Send(new byte[] { 1, 2, 3 }, 3, "127.0.0.1", 5003);
+                Thread.Sleep(300);
+                Host.WaitIdle();   // a datagram that is no picture is passed over
                 // A spot on the cladding at (354, 240), shown scaled by 720/640.
                 camera.Picture = Pictures.Jpeg(Pictures.Fibre(spots: (354, 240, 3)));
                 Assert.True(App.Until(() => Shade(image, 398, 270) < 100), "each datagram shown");

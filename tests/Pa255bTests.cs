@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using Android.App;
 using Android.Graphics;
 using Android.Widget;
@@ -36,12 +39,12 @@ namespace DORREZO.Tests
             Assert.Equal(grade, App.Text(Resource.Id.textResults1));
         }
 
-        static void Run(Action<DORREZOActivity, Pa255bCamera, PowerMeter, ImageView> test)
+        static void Run(Action<DORREZOActivity, Pa255bCamera, PowerMeter, ImageView> test, int meterWavelength = 1)
         {
             // A USB meter left plugged in would take the Wavelength and dB/dBm buttons.
             Android.Hardware.Usb.PowerMeterStandIn.Detach();
             using (var camera = new Pa255bCamera(Pictures.Jpeg(Pictures.Fibre())))
-            using (var meter = new PowerMeter("-20.00", 1))
+            using (var meter = new PowerMeter("-20.00", meterWavelength))
             {
                 camera.Start();
                 meter.Start();
@@ -67,6 +70,11 @@ namespace DORREZO.Tests
             Run((main, camera, meter, view) =>
             {
                 Assert.True(App.Until(() => App.Text(Resource.Id.textViewUPM) == "-20dBm λ 1310"));
+                // A datagram that is no picture is passed over.
+                using (var udp = new UdpClient())
+                    udp.Send(new byte[] { 1, 2, 3 }, 3, "127.0.0.1", 5003);
+                Thread.Sleep(300);
+                Host.WaitIdle();
                 Host.Click("button3");
                 Graded("PASS", Color.Green);
                 Assert.Equal(new[] { "P", "P", "P" }, Zones.Select(App.Text));
@@ -97,6 +105,25 @@ namespace DORREZO.Tests
                 Host.Click("button4");
                 Assert.True(App.Until(() => LiveFrame(view)), "Live after the capture button streams again");
             });
+        }
+
+        [Fact]
+        public void MeterOnAnUnknownWavelengthIsSetTo850AndReadInACommaLocale()
+        {
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Run((main, camera, meter, view) =>
+                {
+                    Assert.True(App.Until(() => App.Text(Resource.Id.textViewUPM) == "-20dBm λ 850"));
+                    Assert.Equal(0, meter.Wavelength);
+                }, 7);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
 
         [Fact]

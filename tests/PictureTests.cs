@@ -71,6 +71,14 @@ namespace DORREZO.Tests
             StartWithCamera();
             Analyse();
 
+            // Storage that can't take the picture: a file stands where its folder goes.
+            string folder = System.IO.Path.Combine(App.Storage, "Pictures", "RENRODEX");
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(folder));
+            File.WriteAllText(folder, "");
+            SaveAs("fibre1");
+            Assert.Contains("IMAGE NOT SAVED.", Host.Toasts);
+            File.Delete(folder);
+
             string file = SaveAs("fibre1");
 
             Assert.Contains("Image Saved Successfully", Host.Toasts);

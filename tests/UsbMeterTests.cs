@@ -136,6 +136,13 @@ namespace DORREZO.Tests
                 PowerMeterStandIn.SetReading("-22.00");
                 Assert.True(Shows("-22dBm  λ 1310"));
                 Assert.Equal(1, PowerMeterStandIn.WavelengthCode);
+
+                // Unplugged while the settings screen is open, then Cancel.
+                Host.Menu("menu_updm");
+                PowerMeterStandIn.Detach();
+                Host.Click("cancelsettings");
+                Assert.Same(main, Host.Top);
+                Assert.True(Shows("No UPM"));
             }
             finally
             {

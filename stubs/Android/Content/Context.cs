@@ -65,6 +65,11 @@ namespace Android.Content
             Host.Run(() => Host.Receivers.Add((receiver, filter, this)));
         }
 
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            Host.Run(() => Host.Receivers.RemoveAll(r => r.Receiver == receiver));
+        }
+
         public void SendBroadcast(Intent intent)
         {
             Host.Broadcast(intent);

@@ -42,12 +42,17 @@ namespace Java.IO
 
     public class FileOutputStream : Java.Lang.Object
     {
-        // Creates or empties the file as Java does. The app never writes through the stream (it
-        // saves to the same path afterwards), so no handle is kept: .NET's lock on an open
-        // handle would make that later save fail.
+        private readonly FileStream stream;
+
+        // Creates or empties the file as Java does.
         public FileOutputStream(string name)
         {
-            new FileStream(name, FileMode.Create, FileAccess.Write, FileShare.ReadWrite).Dispose();
+            stream = new FileStream(name, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+        }
+
+        public void Close()
+        {
+            stream.Dispose();
         }
     }
 }

@@ -87,6 +87,11 @@ namespace Android.Support.V4.Content
             Application.Context.RegisterReceiver(receiver, filter);
         }
 
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            Application.Context.UnregisterReceiver(receiver);
+        }
+
         public bool SendBroadcast(Intent intent)
         {
             Application.Context.SendBroadcast(intent);

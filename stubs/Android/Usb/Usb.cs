@@ -130,6 +130,18 @@ namespace Android.Hardware.Usb
             return request.Endpoint.Transfer(request.Endpoint.IsRead, request.Buffer.Bytes, request.Length) ? request : null;
         }
 
+        // Drops a request that is still queued.
+        internal void Cancel(UsbRequest request)
+        {
+            lock (queued)
+            {
+                UsbRequest[] rest = queued.Where(r => r != request).ToArray();
+                queued.Clear();
+                foreach (UsbRequest r in rest)
+                    queued.Enqueue(r);
+            }
+        }
+
         internal void Enqueue(UsbRequest request)
         {
             lock (queued)
@@ -161,6 +173,13 @@ namespace Android.Hardware.Usb
             Length = Math.Min(length, buffer.Bytes.Length);
             connection.Enqueue(this);
             return true;
+        }
+
+        // Frees the request; one still queued is dropped from its connection.
+        public void Close()
+        {
+            connection?.Cancel(this);
+            connection = null;
         }
     }
 }
