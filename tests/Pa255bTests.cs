@@ -108,6 +108,35 @@ namespace DORREZO.Tests
         }
 
         [Fact]
+        public void CameraSwitchedOnLateStreamsAfterAFailedReconnect()
+        {
+            Android.Hardware.Usb.PowerMeterStandIn.Detach();
+            var main = App.Start("PA255-1");
+            var view = Host.Run(() => main.FindViewById<ImageView>(Resource.Id.imageView));
+            try
+            {
+                // With no camera, each Analyze and Live tries it again.
+                for (int i = 0; i < 2; i++)
+                {
+                    Host.Click("button3");
+                    Host.Click("button4");
+                    Thread.Sleep(1000);
+                }
+                using (var camera = new Pa255bCamera(Pictures.Jpeg(Pictures.Fibre())))
+                {
+                    camera.Start();
+                    Host.Click("button3");
+                    Host.Click("button4");
+                    Assert.True(App.Until(() => LiveFrame(view)), "the camera's frames are shown");
+                }
+            }
+            finally
+            {
+                main.PA255BDec.EndStream();
+            }
+        }
+
+        [Fact]
         public void MeterOnAnUnknownWavelengthIsSetTo850AndReadInACommaLocale()
         {
             CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
