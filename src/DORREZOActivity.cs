@@ -48,7 +48,7 @@ namespace DORREZO
         private Android.Util.LogPrinter inSpecLog = new Android.Util.LogPrinter(LogPriority.Debug, "RENRODEX");
 
         public static UPM100 upmclass = new UPM100();
-        private UPM100_Wifi upm100_2 = new UPM100_Wifi();
+        private UPM100_Wifi upmWifi = new UPM100_Wifi();
 
         public static UsbDeviceConnection connection;
         public static UsbEndpoint endpoint;
@@ -129,7 +129,7 @@ namespace DORREZO
         private View imagewithstamphorizontal;
         private int halfwidth;
         public static int widthInPixels;
-        public static int quarterheight;
+        public static int previewHeight;
 
         private int imagewidth;
         private int imageheight;
@@ -198,7 +198,7 @@ namespace DORREZO
 
 
         // Camera Video data
-        ImageProcessor ti = new ImageProcessor(640, 480);
+        ImageProcessor imageProcessor = new ImageProcessor(640, 480);
         Bitmap bmp = Bitmap.CreateBitmap(640, 480, Bitmap.Config.Argb8888);
         private ImageView imageView1;
         Image<Gray, Byte> image1;
@@ -324,9 +324,9 @@ namespace DORREZO
                     // needs permission already granted, because this path never asks for it.
                     if (device != null && device.ProductId == 62880 && mUsbManager.HasPermission(device))
                     {
-                        Intent intentInterstitial = new Intent();
-                        intentInterstitial.SetAction(UsbManager.ActionUsbDeviceAttached);
-                        intentInterstitial.PutExtra(UsbManager.ExtraDevice, device);
+                        Intent attachIntent = new Intent();
+                        attachIntent.SetAction(UsbManager.ActionUsbDeviceAttached);
+                        attachIntent.PutExtra(UsbManager.ExtraDevice, device);
 
                         IntentFilter filter = new IntentFilter();
                         filter.AddAction(UsbManager.ActionUsbDeviceAttached);
@@ -336,7 +336,7 @@ namespace DORREZO
                             localUsbReceiver = new UsbBroadcastReceiver();
                             LocalBroadcastManager.GetInstance(this).RegisterReceiver(localUsbReceiver, filter);
                         }
-                        LocalBroadcastManager.GetInstance(this).SendBroadcast(intentInterstitial);
+                        LocalBroadcastManager.GetInstance(this).SendBroadcast(attachIntent);
                     }
                 }
 
@@ -478,17 +478,17 @@ namespace DORREZO
                 widthInPixels= displayMetrics.WidthPixels;
                 // The preview keeps a 4:3 ratio across the full screen width. For example, a
                 // 1080-pixel-wide screen gives 1080 * 0.75 = 810 pixels of height.
-                quarterheight = (int)(widthInPixels * 0.75);
+                previewHeight = (int)(widthInPixels * 0.75);
 
-                image1 = new Image<Gray, byte>(widthInPixels, quarterheight);
-                image1c = new Image<Bgr, byte>(widthInPixels, quarterheight);
+                image1 = new Image<Gray, byte>(widthInPixels, previewHeight);
+                image1c = new Image<Bgr, byte>(widthInPixels, previewHeight);
                 imageView.SetMaxWidth(widthInPixels);
-                imageView.SetMaxHeight(quarterheight);
-                imageView.SetMinimumHeight(quarterheight);
+                imageView.SetMaxHeight(previewHeight);
+                imageView.SetMinimumHeight(previewHeight);
                 imageView.SetMinimumWidth(widthInPixels);
 
                 imagewidth = widthInPixels;
-                imageheight = quarterheight;
+                imageheight = previewHeight;
             }
             else
             {
@@ -554,7 +554,7 @@ namespace DORREZO
                 System.Threading.ThreadPool.QueueUserWorkItem((obj) => PA255BDec.GetImage(imageView, textResults14, textResults25, textResults34, textResults1, results));
                 // In PA255B mode the Wi-Fi power meter reader starts alongside the image stream,
                 // on its own pool thread.
-                System.Threading.ThreadPool.QueueUserWorkItem((o) => upm100_2.getPMReading(UPMreading));
+                System.Threading.ThreadPool.QueueUserWorkItem((o) => upmWifi.getPMReading(UPMreading));
             }
             else
             {
@@ -755,7 +755,7 @@ namespace DORREZO
                 }
                 else if (PA255B == true || PA255 == true)
                 {
-                    upm100_2.changeWavelength();
+                    upmWifi.changeWavelength();
                 }
 
 
@@ -778,27 +778,27 @@ namespace DORREZO
                 }
                 else if (PA255 == true)
                 {
-                    if (upm100_2.isdbm == "dBm")
+                    if (upmWifi.isdbm == "dBm")
                     {
-                        upm100_2.dbordbm();
+                        upmWifi.dbordbm();
                         isdbm = "dB";
                     }
                     else
                     {
-                        upm100_2.dbordbm();
+                        upmWifi.dbordbm();
                         isdbm = "dBm";
                     }
                 }
                 else if(PA255B == true)
                 {
-                    if (upm100_2.isdbm == "dBm")
+                    if (upmWifi.isdbm == "dBm")
                     {
-                        upm100_2.dbordbm();
+                        upmWifi.dbordbm();
                         isdbm = "dB";
                     }
                     else
                     {
-                        upm100_2.dbordbm();
+                        upmWifi.dbordbm();
                         isdbm = "dBm";
                     }
                 }
@@ -823,12 +823,12 @@ namespace DORREZO
                             }
                             else if (PA255 == true)
                             {
-                                upm100_2.setreference(UPMreading);
+                                upmWifi.setreference(UPMreading);
                                 isdbm = "dB";
                             }
                             else if (PA255B == true)
                             {
-                                upm100_2.setreference(UPMreading);
+                                upmWifi.setreference(UPMreading);
                                 isdbm = "dB";
                             }
 
@@ -1165,7 +1165,7 @@ namespace DORREZO
                         paint.TextSize = 20;
                         paint.SetStyle(Paint.Style.FillAndStroke);
                         Rect rect = new Android.Graphics.Rect();
-                        Image<Bgr, byte> bb = null;
+                        Image<Bgr, byte> stampedimage = null;
                         // Dropping the cached drawings first makes BuildDrawingCache capture the
                         // current contents, not a stale frame.
                         imageView.DestroyDrawingCache();
@@ -1180,9 +1180,9 @@ namespace DORREZO
                             if (live == true)
                             {
                                 imageView.BuildDrawingCache();
-                                Bitmap aa = imageView.GetDrawingCache(false);
+                                Bitmap livebitmap = imageView.GetDrawingCache(false);
                                 // create a canvas for drawing
-                                Canvas canvas = new Canvas(aa);
+                                Canvas canvas = new Canvas(livebitmap);
 
                                 //drawing text on bitmap
                                 int x = (canvas.Width / 2);
@@ -1224,7 +1224,7 @@ namespace DORREZO
                                 canvas.Translate(-x, -y);
                                 canvas.Save();
 
-                                Image<Bgr, byte> image1 = new Image<Bgr, byte>(aa);
+                                Image<Bgr, byte> image1 = new Image<Bgr, byte>(livebitmap);
 
                                 image1.Save(filename);
 
@@ -1264,8 +1264,8 @@ namespace DORREZO
                                 canvas.Translate(-x, -y);
 
                                 canvas.Save();
-                                bb = new Image<Bgr, byte>(bitmapwithstamp);
-                                bb.Save(filename);
+                                stampedimage = new Image<Bgr, byte>(bitmapwithstamp);
+                                stampedimage.Save(filename);
 
                                 //Save exif for image
                                 exif = new ExifInterface(filename);
@@ -1279,26 +1279,26 @@ namespace DORREZO
                                     "," + textResults25.Text);
                                 exif.SetAttribute("UserComment", exif.GetAttribute("UserComment") +
                                     "," + textResults34.Text);
-                                String memode;
+                                String fibermode;
                                 if (singleMode)
                                 {
-                                    memode = "SingleMode";
+                                    fibermode = "SingleMode";
 
                                     exif.SetAttribute("UserComment", exif.GetAttribute("UserComment") +
-                                        "," + memode);
+                                        "," + fibermode);
                                 }
                                 else
                                 {
-                                    memode = "MultiMode";
+                                    fibermode = "MultiMode";
                                     exif.SetAttribute("UserComment", exif.GetAttribute("UserComment") +
-                                        "," + memode);
+                                        "," + fibermode);
                                 }
 
                                 exif.SaveAttributes();
 
                                 Toast.MakeText(this, "Image Saved Successfully", ToastLength.Short).Show();
                                
-                                imageView.SetImageBitmap(bb.Bitmap);
+                                imageView.SetImageBitmap(stampedimage.Bitmap);
                                 imagesaved = true;
                                
 
@@ -1339,7 +1339,7 @@ namespace DORREZO
                 paint.TextSize = 20;
                 paint.SetStyle(Paint.Style.FillAndStroke);
                 Rect rect = new Android.Graphics.Rect();
-                Image<Bgr, byte> bb = null;
+                Image<Bgr, byte> stampedimage = null;
                 imageView.DestroyDrawingCache();
                 imagewithstamp.DestroyDrawingCache();
 
@@ -1352,9 +1352,9 @@ namespace DORREZO
                     if (live == true)
                     {
                         imageView.BuildDrawingCache();
-                        Bitmap aa = imageView.GetDrawingCache(false);
+                        Bitmap livebitmap = imageView.GetDrawingCache(false);
                         // create a canvas for drawing
-                        Canvas canvas = new Canvas(aa);
+                        Canvas canvas = new Canvas(livebitmap);
 
                         //drawing text on bitmap
                         int x = (canvas.Width / 2);
@@ -1384,7 +1384,7 @@ namespace DORREZO
                         canvas.DrawText(enteredtext.Text, 0, 0, paint);
                         canvas.Translate(-x, -y);
                         canvas.Save();
-                        Image<Bgr, byte> image1 = new Image<Bgr, byte>(aa);
+                        Image<Bgr, byte> image1 = new Image<Bgr, byte>(livebitmap);
 
                         image1.Save(filename);
 
@@ -1422,8 +1422,8 @@ namespace DORREZO
                         canvas.Translate(-x, -y);
 
                         canvas.Save();
-                        bb = new Image<Bgr, byte>(bitmapwithstamp);
-                        bb.Save(filename);
+                        stampedimage = new Image<Bgr, byte>(bitmapwithstamp);
+                        stampedimage.Save(filename);
 
                         exif = new ExifInterface(filename);
                         exif.SetAttribute("UserComment", results.Text);
@@ -1433,25 +1433,25 @@ namespace DORREZO
                             "," + textResults25.Text);
                         exif.SetAttribute("UserComment", exif.GetAttribute("UserComment") +
                             "," + textResults34.Text);
-                        String memode;
+                        String fibermode;
                         if (singleMode)
                         {
-                            memode = "SingleMode";
+                            fibermode = "SingleMode";
 
                             exif.SetAttribute("UserComment", exif.GetAttribute("UserComment") +
-                                "," + memode);
+                                "," + fibermode);
                         }
                         else
                         {
-                            memode = "MultiMode";
+                            fibermode = "MultiMode";
                             exif.SetAttribute("UserComment", exif.GetAttribute("UserComment") +
-                                "," + memode);
+                                "," + fibermode);
                         }
 
                         exif.SaveAttributes();
 
                         Toast.MakeText(this, "Image Saved Successfully", ToastLength.Short).Show();
-                        imageView.SetImageBitmap(bb.Bitmap);
+                        imageView.SetImageBitmap(stampedimage.Bitmap);
                         imagesaved = true;
                     }
                 }
@@ -1551,7 +1551,7 @@ namespace DORREZO
                     else
                     {
                     String mode = "nothing";
-                        ti.processAnalyzeCommand(ref image1c, ref imageView1, ref textResults1, ref textResults14, ref textResults25, ref textResults34, selection, ref mode);
+                        imageProcessor.processAnalyzeCommand(ref image1c, ref imageView1, ref textResults1, ref textResults14, ref textResults25, ref textResults34, selection, ref mode);
                         imageView.SetImageBitmap(image1c.Bitmap);
                         // Any result other than PASS or FAIL means the analysis could not judge
                         // the image, so the zone fields are cleared.
@@ -1598,7 +1598,7 @@ namespace DORREZO
                         // frame), which keeps the 4:3 ratio, and then scales it to the preview
                         // size.
                         iToDisp.ROI = zoomedimage;
-                        iToDisp = iToDisp.Resize(widthInPixels, quarterheight, Inter.Cubic);
+                        iToDisp = iToDisp.Resize(widthInPixels, previewHeight, Inter.Cubic);
                         imageView.SetImageBitmap(iToDisp.ToBitmap());
                     }
                     else
@@ -1614,14 +1614,14 @@ namespace DORREZO
 
 
                         String mode = "nothing";
-                        ti.processAnalyzeCommand(ref image1c, ref imageView1, ref textResults1, ref textResults14, ref textResults25, ref textResults34,selection, ref mode);
+                        imageProcessor.processAnalyzeCommand(ref image1c, ref imageView1, ref textResults1, ref textResults14, ref textResults25, ref textResults34,selection, ref mode);
 
                         if (textResults1.Text != "FAIL" && textResults1.Text != "PASS"){
                             Toast.MakeText(this, "Image is too Dirty or not Focused", ToastLength.Long).Show();
                             results.Text = "";
                             results.SetX(imageView.GetX() + 5);
                             SetTextFields("");
-                            image1c = image1c.Resize(widthInPixels, quarterheight, Emgu.CV.CvEnum.Inter.Cubic);
+                            image1c = image1c.Resize(widthInPixels, previewHeight, Emgu.CV.CvEnum.Inter.Cubic);
 
                             imageView.SetImageBitmap(image1c.Bitmap);
                         }else if (textResults1.Text == "FAIL"){

@@ -17,7 +17,7 @@ namespace DORREZO
     {
         private UdpClient receivingUDPClient = new UdpClient(5003);
         private IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, 0);
-        private ImageProcessor ti = new ImageProcessor(800,600);
+        private ImageProcessor imageProcessor = new ImageProcessor(800,600);
         public bool execute = true;
         public bool ZoomOn = false;
         public Emgu.CV.Image<Bgr, Byte> croppedimage;
@@ -29,7 +29,7 @@ namespace DORREZO
         public void GetImage(ImageView theimage, TextView zonea, TextView zoneb, TextView zoned,TextView mainlabel,TextView results) //---< getImage will stream images to the imageview
         {
             int dstwidth = DORREZOActivity.widthInPixels;
-            int dstheight = DORREZOActivity.quarterheight;
+            int dstheight = DORREZOActivity.previewHeight;
             while (execute && !Analyzing)
             {
                 buffer = receivingUDPClient.Receive(ref endpoint);
@@ -63,7 +63,7 @@ namespace DORREZO
                 this.RunOnUiThread(() =>
                 {
                     String statusCode = "nothing";
-                    ti.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 0, ref statusCode);
+                    imageProcessor.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 0, ref statusCode);
 
                     if(mainlabel.Text != "Image is too dirty or not focused" && mainlabel.Text != "Image is not suffiecently centered")
                         {

@@ -240,11 +240,11 @@ namespace DORREZO
 			double cladf =  2.0 / adjustclad;
 			
 			double cladf5 = 5.0 / adjustclad;
-			int loceshau = 0;
+			int checkpoint = 0;
 
-			System.Console.WriteLine("Checkpoint: " + loceshau);
+			System.Console.WriteLine("Checkpoint: " + checkpoint);
 
-			loceshau = loceshau + 1;
+			checkpoint = checkpoint + 1;
 			
             // Reallocating zeroes every per-section sum. averageIntensityWithinOctantMaskImage
             // adds into these slots, so each zone index may be averaged only once between resets.
@@ -263,15 +263,15 @@ namespace DORREZO
 						
 			try
 			{
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
-				loceshau = loceshau + 1;
+				checkpoint = checkpoint + 1;
 				
 				core = findClad(ref frameCaptureImage);
 				
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
-				loceshau = loceshau + 1;
+				checkpoint = checkpoint + 1;
 				
 				// findClad returns radius 0 when no circle was found or the search threw.
 				if(core.radius == 0)
@@ -333,47 +333,47 @@ namespace DORREZO
 					frameCaptureImage = frameCaptureImage.GetSubRect(new Rectangle((int)(core.center.X - (core.radius * (float)3)), (int)(core.center.Y - (core.radius * (float)3)), (int)(core.radius * (float)6), (int)(core.radius * (float)6)));
 				}
 				
-				Image<Gray, Byte> mySrcImage3 = new Image<Gray, Byte>(frameCaptureImage.Width, frameCaptureImage.Height);	//used primarily for connected component analysis
+				Image<Gray, Byte> mySrcImage = new Image<Gray, Byte>(frameCaptureImage.Width, frameCaptureImage.Height);	//used primarily for connected component analysis
 				
-				mySrcImage3 = frameCaptureImage.Convert<Gray, Byte>(); // and the convert to Gray.
+				mySrcImage = frameCaptureImage.Convert<Gray, Byte>(); // and the convert to Gray.
 
-				Image<Bgr, Byte> myDestImage = new Image<Bgr, byte>(mySrcImage3.Width, mySrcImage3.Height);					//shows failing defects as red. Shows all other defects as blue.
+				Image<Bgr, Byte> myDestImage = new Image<Bgr, byte>(mySrcImage.Width, mySrcImage.Height);					//shows failing defects as red. Shows all other defects as blue.
 
-				Image<Gray, Byte> octantMask = new Image<Gray, Byte>(mySrcImage3.Width, mySrcImage3.Height);		//this image masks out the core within ceratin circle measurements
+				Image<Gray, Byte> octantMask = new Image<Gray, Byte>(mySrcImage.Width, mySrcImage.Height);		//this image masks out the core within ceratin circle measurements
 
 				// From here myDestImage and frameCaptureImage are the same image, so colours
 				// painted on myDestImage, including the green marks from
 				// countDefectsWithinCircularMask, can be read back through frameCaptureImage.
-				// Detection reads mySrcImage3, a separate gray copy, so the marks never change the
+				// Detection reads mySrcImage, a separate gray copy, so the marks never change the
 				// measured intensities.
 				myDestImage = frameCaptureImage;
 
 				// The crop is square and centred on the found circle, so the centre becomes half
 				// its width on both axes. Radius 50 with a 6r crop gives (150, 150).
-				core.center.X = mySrcImage3.Width / 2; 
+				core.center.X = mySrcImage.Width / 2; 
 
-				core.center.Y = mySrcImage3.Width / 2;
+				core.center.Y = mySrcImage.Width / 2;
 
 				PointF pt = new PointF((float)core.center.X, (float)core.center.Y);
 
 				CircleF corefinal = new CircleF(pt, core.radius);
 
-				System.Console.WriteLine("Checkpoint: " + loceshau);
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 				//First - Subtract out the core so it does not interfere with calculations of average noise
 
                 generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * 250.0F / 125.0F, core.radius * 187.5F / 125.0F);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
                 // First contact ring, 2.0r to 1.5r (250/125 and 187.5/125), is averaged into zone
                 // slot 5.
-                averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * 250.0F / 125.0F, core.radius * 187.5F / 125.0F, 5);
+                averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * 250.0F / 125.0F, core.radius * 187.5F / 125.0F, 5);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
 				defectsize = new int[500];
 
@@ -381,39 +381,39 @@ namespace DORREZO
 
                 theDefectList.Clear();
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
-                countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 2.0F, 5, 4000);
+                countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 2.0F, 5, 4000);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
 				//Second - Subtract out the cladding so it does not interfere with calculations of average noise
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
 				generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * 187.5F / 125.0F, core.radius * 138F / 125.0F);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
-                averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * 187.5F / 125.0F, core.radius * 138F / 125.0F, 4);
+                averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * 187.5F / 125.0F, core.radius * 138F / 125.0F, 4);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
 				// Second ring, 1.5r to 1.104r, uses slot 4. lastDefect, defectsize and the list
 				// are not cleared between the two rings, so both are graded together as the
 				// contact zone.
-				countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 1.5F, 4, 4000);
+				countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 1.5F, 4, 4000);
 
-				loceshau = loceshau + 1;
-				System.Console.WriteLine("Checkpoint: " + loceshau);
+				checkpoint = checkpoint + 1;
+				System.Console.WriteLine("Checkpoint: " + checkpoint);
 
 				//Third - Analyze whether defects between the core and the cladding can result in a fail condition
 
@@ -529,22 +529,22 @@ namespace DORREZO
 				{
 					generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * 112.0F / 125.0F, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F);
 	
-					averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * 112.0F / 125.0F, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 2);
+					averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * 112.0F / 125.0F, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 2);
 	
 					// Fresh sizes keep counts from the contact pass off the new labels.
 					defectsize = new int[500];
 	
-					countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 112.0F / 125.0F, 2, 400);
+					countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 112.0F / 125.0F, 2, 400);
 				}
 				else //MMSR
 				{
 					generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * (112.0F / 125.0F), core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F));
 	
-					averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * (112.0F / 125.0F), core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 2);
+					averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * (112.0F / 125.0F), core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 2);
 	
 					defectsize = new int[500];
 	
-					countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * (112.0F / 125.0F), 2, 400);
+					countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * (112.0F / 125.0F), 2, 400);
 				}
 
 				failingcladdefects = new int[lastDefect + 1];
@@ -733,9 +733,9 @@ namespace DORREZO
 				{
 					generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 0);
 
-					averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 0, 0);
+					averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 0, 0);
 					
-					countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 0, 400);
+					countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * SINGLE_MODE_CRITICAL_ZONE_VALUE / 125.0F, 0, 400);
 					
 					//Fail every pixel near the core center that was marked as a defect
 										
@@ -774,11 +774,11 @@ namespace DORREZO
 					counterb = 1;
 					generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0);
 					
-					averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0, 0);
+					averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0, 0);
 					
 					// Fresh sizes for this pass; the scan grows the array to its 400 labels.
-					defectsize = new int[TWILIGHT_ZONE_THRESHOLD];
-					countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0, 400);
+					defectsize = new int[100];
+					countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * 0.2f, 0, 400);
 					
 					failingcriticaldefects = new int[lastDefect + 1];
 	
@@ -939,11 +939,11 @@ namespace DORREZO
 
 					generateOctantMaskImage(ref octantMask, core.center.X, core.center.Y, core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 0);
 
-					averageIntensityWithinOctantMaskImage(ref mySrcImage3, octantMask, core.center.X, core.center.Y, core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 0, 0);
+					averageIntensityWithinOctantMaskImage(ref mySrcImage, octantMask, core.center.X, core.center.Y, core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 0, 0);
 
 					defectsize = new int[500];
 
-					countDefectsWithinCircularMask(ref mySrcImage3, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 0, 500);
+					countDefectsWithinCircularMask(ref mySrcImage, ref myDestImage, octantMask, core.center.X, core.center.Y, core.radius * (MULTI_MODE_CRITICAL_ZONE_VALUE / 125.0F), 0, 500);
 					
 					failingcriticaldefects = new int[lastDefect + 1];
 
@@ -1257,25 +1257,25 @@ namespace DORREZO
 		/// </summary>
 		private coreCoordStruct findClad(ref Image<Bgr, Byte> srcImage)
 		{
-			int cladMin, cladMax, coreMax, coreMin;
+			int cladMin, cladMax, coreMin, coreMax;
 			// Radius windows in pixels per camera width. The first window is searched first, and
 			// the second only if that finds nothing.
 			if (srcImage.Width == 640) {
 				cladMin = 40;
 				cladMax = 55;
-				coreMax = 55;
-				coreMin = 80;
+				coreMin = 55;
+				coreMax = 80;
 
 			} else if (srcImage.Width == 800) { //aka 800x600
 				cladMin = 50;
 				cladMax = 65;
-				coreMax = 75;
-				coreMin = 95;
+				coreMin = 75;
+				coreMax = 95;
 			} else { //aka 1600x1200
 				cladMin = 90;
 				cladMax = 130;
-				coreMax = 145;
-				coreMin = 165;
+				coreMin = 145;
+				coreMax = 165;
 			}
 
 			coreCoordStruct newCore = new coreCoordStruct();
@@ -1325,25 +1325,25 @@ namespace DORREZO
 				{
 					float rad = 0;
 					
-					int rad2 = 0;
+					int xTotal = 0;
 					
-					int things = 0;
+					int circleCount = 0;
 					
-					int derp = 0;
+					int yTotal = 0;
 					// Averages centre and radius over the passes that found a circle; slots left
 					// at 0 are skipped.
 					for (int i = 0; i < tempX.Length; i++) {
 						if (tempRadius[i] != 0) {
-							rad2 = rad2 + tempX[i];
-							derp = derp + tempY[i];
+							xTotal = xTotal + tempX[i];
+							yTotal = yTotal + tempY[i];
 							rad = rad + tempRadius[i];
-							things++;
+							circleCount++;
 						}
 						if (i == 14)
 						{
-							newCore.center.X = rad2 / things;
-							newCore.center.Y = derp / things;
-							newCore.radius = rad / things;
+							newCore.center.X = xTotal / circleCount;
+							newCore.center.Y = yTotal / circleCount;
+							newCore.radius = rad / circleCount;
 						}
 
 					}
@@ -1370,8 +1370,8 @@ namespace DORREZO
 							cannyThresholdLinking,
 							initThreshold / 10.0f,
 							20, //min distance between circles
-							coreMax,
-							coreMin //max radius
+							coreMin,
+							coreMax //max radius
 						)[0]; //Get the circles from the first channel
 						foreach (var circle in circles)
 						{
@@ -1393,10 +1393,10 @@ namespace DORREZO
 				{
 					// Converting to gray and back leaves every pixel with equal blue, green and
 					// red values, so a pure (0,255,0) pixel later can only be a defect mark.
-					Image<Gray, Byte> hello = srcImage.Convert<Gray, Byte>().Copy();
+					Image<Gray, Byte> grayImage = srcImage.Convert<Gray, Byte>().Copy();
 
 					
-					srcImage = hello.Convert<Bgr, Byte>();
+					srcImage = grayImage.Convert<Bgr, Byte>();
 						
 				}
 
@@ -1788,9 +1788,9 @@ namespace DORREZO
 			
 			try
 			{
-				// CORE_RADIUS is 60, so pixels are tested only for 60 seconds after the scan
-				// starts. Pixels reached after that are passed over without being marked.
-				DateTime time = DateTime.Now.AddSeconds(CORE_RADIUS);
+				// Pixels are tested only for 60 seconds after the scan starts. Pixels reached
+				// after that are passed over without being marked.
+				DateTime time = DateTime.Now.AddSeconds(60);
 				defectsImage = srcImage.Convert<Gray, byte>();
 
                 // The scan covers the square from centre - radius - 1 up to centre + radius, and
@@ -1904,18 +1904,18 @@ namespace DORREZO
 					
 					
 					
-					byte ref_count = System.Runtime.InteropServices.Marshal.ReadByte(end);
+					byte pixelValue = System.Runtime.InteropServices.Marshal.ReadByte(end);
 					
-					Console.WriteLine("-- " + ref_count);
+					Console.WriteLine("-- " + pixelValue);
 					
 					if((polish != 2 && i < 185) || i > 215)
 					{
-						value = value + ref_count;
+						value = value + pixelValue;
 						num++;
 					}
 					else if(i < 155 || i > 245)
 					{
-						value = value + ref_count;
+						value = value + pixelValue;
 						num++;
 					}
 						
@@ -1956,9 +1956,9 @@ namespace DORREZO
 				Point center = new Point(capture.center.X, capture.center.Y);
 
 				//Number of pixels below the threshold on each side of the center, one entry per 10 degrees
-				int[] pixels_geq_to_thresh = new int[36];
+				int[] pixels_below_thresh = new int[36];
 				
-				int[] pixels_geq_to_thresh2 = new int[36];
+				int[] pixels_below_thresh2 = new int[36];
 				
 				int centercounter = 0;
 				
@@ -1979,7 +1979,7 @@ namespace DORREZO
 						end = end + 1;					
 					}
 					
-					pixels_geq_to_thresh[centercounter] = pixelCounter2;
+					pixels_below_thresh[centercounter] = pixelCounter2;
 					
 					pixelCounter2 = 0;
 					
@@ -2000,7 +2000,7 @@ namespace DORREZO
 						
 					}
 					
-					pixels_geq_to_thresh2[centercounter++] = pixelCounter;
+					pixels_below_thresh2[centercounter++] = pixelCounter;
 					
 					pixelCounter = 0;
 					
@@ -2017,7 +2017,7 @@ namespace DORREZO
 				
 				for (int i = 0; i < 36; i++)
 				{
-					if(pixels_geq_to_thresh[i] > errmax || pixels_geq_to_thresh2[i] > errmax)
+					if(pixels_below_thresh[i] > errmax || pixels_below_thresh2[i] > errmax)
 					{
 						if(errnew++ > 3)
 						{
@@ -2025,12 +2025,12 @@ namespace DORREZO
 						}
 					}
 					
-					if (pixels_geq_to_thresh[i] == 0 || pixels_geq_to_thresh2[i] == 0) {
+					if (pixels_below_thresh[i] == 0 || pixels_below_thresh2[i] == 0) {
 						Console.WriteLine("SOMETHING BAD HAPPENED!");
 						
 					}
 					
-					if(Math.Abs((pixels_geq_to_thresh[i] - pixels_geq_to_thresh2[i])) > 25)
+					if(Math.Abs((pixels_below_thresh[i] - pixels_below_thresh2[i])) > 25)
 					{
 						
 						if(errthresh++ > 3)
@@ -2040,33 +2040,33 @@ namespace DORREZO
 											
 					}
 
-					Console.WriteLine(pixels_geq_to_thresh2[i] + " " + pixels_geq_to_thresh[i]);
+					Console.WriteLine(pixels_below_thresh2[i] + " " + pixels_below_thresh[i]);
 				}
 				
 				
 				
 				//center The Radius!! Determine search radius change
-				int max1 = pixels_geq_to_thresh.Max();
-				int min1 = pixels_geq_to_thresh.Min();
+				int max1 = pixels_below_thresh.Max();
+				int min1 = pixels_below_thresh.Min();
 				
 				int yadjust = 0;
 				int xadjust = 0;
 				
 				//Adjust on averages of 3 instead of on a per point basis
-				int horizondiff_avgpoint11 = (pixels_geq_to_thresh[35] + pixels_geq_to_thresh[0] + pixels_geq_to_thresh[1])/3;
-				int horizondiff_avgpoint12 = (pixels_geq_to_thresh[9] + pixels_geq_to_thresh[10] + pixels_geq_to_thresh[11])/3;
-				int horizondiff_avgpoint21 = (pixels_geq_to_thresh2[35] + pixels_geq_to_thresh2[0] + pixels_geq_to_thresh2[1])/3;
-				int horizondiff_avgpoint22 = (pixels_geq_to_thresh2[9] + pixels_geq_to_thresh2[10] + pixels_geq_to_thresh2[11])/3;
+				int horizondiff_avgpoint11 = (pixels_below_thresh[35] + pixels_below_thresh[0] + pixels_below_thresh[1])/3;
+				int horizondiff_avgpoint12 = (pixels_below_thresh[9] + pixels_below_thresh[10] + pixels_below_thresh[11])/3;
+				int horizondiff_avgpoint21 = (pixels_below_thresh2[35] + pixels_below_thresh2[0] + pixels_below_thresh2[1])/3;
+				int horizondiff_avgpoint22 = (pixels_below_thresh2[9] + pixels_below_thresh2[10] + pixels_below_thresh2[11])/3;
 				
 				// Each adjustment is half the difference between the two sides' counts, each
 				// averaged over three neighbouring entries.
 				yadjust = (horizondiff_avgpoint12 - horizondiff_avgpoint22)/2;
 				xadjust = (horizondiff_avgpoint11 - horizondiff_avgpoint21)/2;
 				
-				System.Array.Sort(pixels_geq_to_thresh);
-				System.Array.Sort(pixels_geq_to_thresh2);
+				System.Array.Sort(pixels_below_thresh);
+				System.Array.Sort(pixels_below_thresh2);
 				
-				rad = pixels_geq_to_thresh[35] + pixels_geq_to_thresh2[35];
+				rad = pixels_below_thresh[35] + pixels_below_thresh2[35];
 				
 				// The refined radius is half the sum of the two largest counts and is kept only
 				// between 110 and 121. Counts of 115 and 117 give 116.

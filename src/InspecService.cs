@@ -196,10 +196,10 @@ namespace DORREZO
                             }
 
                         }
-                        catch (System.Exception jjj)
+                        catch (System.Exception ex)
                         {
 
-                            Android.Util.Log.WriteLine(Android.Util.LogPriority.Warn, "GVIS", jjj.Message);
+                            Android.Util.Log.WriteLine(Android.Util.LogPriority.Warn, "GVIS", ex.Message);
                         }
                     }
                     catch (System.Exception e)

@@ -17,7 +17,7 @@ namespace DORREZO
 {
     public partial class PA255BDecoder : Activity
     {
-        private ImageProcessor ti = new ImageProcessor(640,480);
+        private ImageProcessor imageProcessor = new ImageProcessor(640,480);
     public UdpClient receivingUDPClient;
     private IPEndPoint endpoint;
     private int stream_width = 640;
@@ -44,7 +44,7 @@ namespace DORREZO
                 endpoint = new IPEndPoint(IPAddress.Any, 0);
 
                 int dstwidth = DORREZOActivity.widthInPixels;
-                int dstheight = DORREZOActivity.quarterheight;
+                int dstheight = DORREZOActivity.previewHeight;
 
                 try
                 {
@@ -149,7 +149,7 @@ namespace DORREZO
                     RunOnUiThread(() =>
                     {
                         String statusCode = "nothing";
-                        ti.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 0, ref statusCode);
+                        imageProcessor.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 0, ref statusCode);
 
 
                         if (mainlabel.Text != "Image is too dirty or not focused" && mainlabel.Text != "Image is not suffiecently centered")

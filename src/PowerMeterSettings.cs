@@ -15,7 +15,7 @@ namespace DORREZO
 	[Activity (Label = "Power Meter Settings")]			
 	public class PowerMeterSettings : Activity
 	{
-		public static ByteBuffer bytes644 = ByteBuffer.Allocate (64);
+		public static ByteBuffer bytes64 = ByteBuffer.Allocate (64);
 		public static UsbDeviceConnection connection;
 		public static UsbEndpoint endpoint;
 		public static UsbEndpoint endpointwrite;
@@ -40,12 +40,12 @@ namespace DORREZO
 				// force = true detaches a kernel driver from the interface if one holds it.
 				bool forceset = connection.ClaimInterface (intf, force);
 				if (connection != null && forceset == true) {
-					// Reads one frame first, so bytes644 holds a full frame. The buttons send it
+					// Reads one frame first, so bytes64 holds a full frame. The buttons send it
 					// back with only byte 3 changed.
 					try{
 						UsbRequest Request = new UsbRequest();
 						Request.Initialize(connection, endpoint);
-						Request.Queue(bytes644, 64);	
+						Request.Queue(bytes64, 64);	
 						connection.RequestWait();
 					}
 					catch(Exception){
@@ -61,12 +61,12 @@ namespace DORREZO
 			// connection opened, they do nothing.
 			FindViewById<Button> (Resource.Id.set850).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (0);
-				bytes644.Put(3, newvaluesbyte);
+				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
-				Request1.Queue(bytes644, 64);	
+				Request1.Queue(bytes64, 64);	
 				if(connection.RequestWait() == Request1){
 					Toast.MakeText(this, "Changed Wavelength to 850", ToastLength.Short).Show();
 					// Releases the interface claimed in OnCreate before returning.
@@ -79,12 +79,12 @@ namespace DORREZO
 			};
 			FindViewById<Button> (Resource.Id.set1310).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (1);
-				bytes644.Put(3, newvaluesbyte);
+				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
-				Request1.Queue(bytes644, 64);	
+				Request1.Queue(bytes64, 64);	
 				if(connection.RequestWait() == Request1){
 					Toast.MakeText(this, "Changed Wavelength to 1310", ToastLength.Short).Show();
 					connection.ReleaseInterface(intf);
@@ -96,12 +96,12 @@ namespace DORREZO
 			};
 			FindViewById<Button> (Resource.Id.set1490).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (2);
-				bytes644.Put(3, newvaluesbyte);
+				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
-				Request1.Queue(bytes644, 64);	
+				Request1.Queue(bytes64, 64);	
 				if(connection.RequestWait() == Request1){
 					Toast.MakeText(this, "Changed Wavelength to 1490", ToastLength.Short).Show();
 					connection.ReleaseInterface(intf);
@@ -114,12 +114,12 @@ namespace DORREZO
 
 			FindViewById<Button> (Resource.Id.set1550).Click+= (object sender, EventArgs e) => {
 				sbyte newvaluesbyte = Convert.ToSByte (3);
-				bytes644.Put(3, newvaluesbyte);
+				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(connection, endpointwrite);
-				Request1.Queue(bytes644, 64);	
+				Request1.Queue(bytes64, 64);	
 				if(connection.RequestWait() == Request1){
 					Toast.MakeText(this, "Changed Wavelength to 1550", ToastLength.Short).Show();
 					connection.ReleaseInterface(intf);

@@ -19,7 +19,7 @@ namespace DORREZO
 {
     public partial class TCPDecoder : Activity
     {
-        private ImageProcessor ti = new ImageProcessor(640, 480);
+        private ImageProcessor imageProcessor = new ImageProcessor(640, 480);
 
         public TcpClient receivingTCPClient;
         public Socket socket;
@@ -91,11 +91,11 @@ namespace DORREZO
                         });
 
                         // Waits about 4.5 s for the camera's "stream started" before giving up.
-                        int streamsstartdedcounter = 0;
-                        while (!streamstarted && streamsstartdedcounter < 10)
+                        int streamstartedcounter = 0;
+                        while (!streamstarted && streamstartedcounter < 10)
                         {
-                            Thread.Sleep(streamsstartdedcounter * 100);
-                            streamsstartdedcounter += 1;
+                            Thread.Sleep(streamstartedcounter * 100);
+                            streamstartedcounter += 1;
                         }
 
                         if (streamstarted)
@@ -148,32 +148,32 @@ namespace DORREZO
                 BinaryReader tcp_stream;
                 tcp_stream = new BinaryReader(receivingTCPClient.GetStream());
 
-                byte[] srAI = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
+                byte[] block = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
                 byte[] _preamble = { 0xFF, 0xD8 };
 
-                byte[] _procedure = { 0xFF, 0xD9 };
+                byte[] _postamble = { 0xFF, 0xD9 };
 
                 try
                 {
                     while (execute && !Analyzing)
                     {
-                        int found_index = srAI.Find(_preamble);
+                        int found_index = block.Find(_preamble);
                         if (found_index != -1)
                         {
-                            int frame_index = srAI.Length - found_index;
+                            int frame_index = block.Length - found_index;
 
-                            Array.Copy(srAI, found_index, framecontents, 0, frame_index);
+                            Array.Copy(block, found_index, framecontents, 0, frame_index);
 
                             while (true)
                             {
 
                                 Console.WriteLine("Reading" + " " + receivingTCPClient.ReceiveBufferSize + " " + "Bytes");
-                                srAI = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
-                                int stream_end_index = srAI.Find(_procedure) + 2; //0xFF. 0xD9
+                                block = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
+                                int stream_end_index = block.Find(_postamble) + 2; //0xFF. 0xD9
 
                                 if (stream_end_index != 1)
                                 {
-                                    Array.Copy(srAI, 0, framecontents, frame_index, stream_end_index);
+                                    Array.Copy(block, 0, framecontents, frame_index, stream_end_index);
                                     frame_index += stream_end_index;
                                     byte[] frame = new byte[frame_index];
 
@@ -200,24 +200,24 @@ namespace DORREZO
                                     }
 
 
-                                    Array.Copy(srAI, stream_end_index, srAI, 0, (srAI.Length - stream_end_index));
+                                    Array.Copy(block, stream_end_index, block, 0, (block.Length - stream_end_index));
                                     byte[] tempbuffer = tcp_stream.ReadBytes(stream_end_index);
-                                    Array.Copy(tempbuffer, 0, srAI, (srAI.Length - stream_end_index), tempbuffer.Length);
+                                    Array.Copy(tempbuffer, 0, block, (block.Length - stream_end_index), tempbuffer.Length);
                                     break;
                                 }
                                 else
                                 {
 
                                     // <--fill our framefragment array with smaller pieces
-                                    Array.Copy(srAI, 0, framecontents, frame_index, srAI.Length);
-                                    frame_index += srAI.Length;
+                                    Array.Copy(block, 0, framecontents, frame_index, block.Length);
+                                    frame_index += block.Length;
 
                                 }
                             }
                         }
                         else
                             // No frame start in this block: the next block is read.
-                            srAI = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
+                            block = tcp_stream.ReadBytes(receivingTCPClient.ReceiveBufferSize);
                     } //<--loop set to go on for ever unless user presses something.
                 }
                 catch (IOException)
@@ -243,7 +243,7 @@ namespace DORREZO
                         {
                             croppedimage = new Emgu.CV.Image<Bgr, Byte>(theimage.GetDrawingCache(false));
                             String statusCode = "nothing";
-                            ti.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 1, ref statusCode);
+                            imageProcessor.processAnalyzeCommand(ref croppedimage, ref theimage, ref mainlabel, ref zonea, ref zoneb, ref zoned, 1, ref statusCode);
 
                             if (mainlabel.Text != "Image is too dirty or not focused" && mainlabel.Text != "Image is not suffiecently centered")
                             {
@@ -257,11 +257,11 @@ namespace DORREZO
                         }
                         else
                         {
-                            Android.App.AlertDialog.Builder failed_to_connect = new Android.App.AlertDialog.Builder(this);
-                            failed_to_connect.SetTitle("GVIS");
-                            failed_to_connect.SetMessage("No Image to Analyze");
-                            failed_to_connect.SetPositiveButton("OK", delegate { failed_to_connect.Dispose(); });
-                            failed_to_connect.Show();
+                            Android.App.AlertDialog.Builder no_image = new Android.App.AlertDialog.Builder(this);
+                            no_image.SetTitle("GVIS");
+                            no_image.SetMessage("No Image to Analyze");
+                            no_image.SetPositiveButton("OK", delegate { no_image.Dispose(); });
+                            no_image.Show();
                             mainlabel.Text = "Press Live to Begin Streaming";
                         }
 

@@ -322,7 +322,7 @@ namespace DORREZO
 		/// <summary>
 		/// Static, so it is shared by every instance and by both reads and wavelength writes.
 		/// </summary>
-		public static ByteBuffer bytes644 = ByteBuffer.Allocate (64);
+		public static ByteBuffer bytes64 = ByteBuffer.Allocate (64);
 		public string isdbm = "dBm";
 		public int CurrentWavelength = 10; // initializing it to an weird value
 		public bool execute = true;
@@ -337,10 +337,10 @@ namespace DORREZO
 					// frame this pass.
 					UsbRequest Request = new UsbRequest();
 					Request.Initialize(connection, endpoint);
-					Request.Queue(bytes644, 64);	
+					Request.Queue(bytes64, 64);	
 					if (connection.RequestWait() == Request) {
-						sbyte[] result = {bytes644.Get(5), bytes644.Get(6), bytes644.Get(7), bytes644.Get(8), bytes644.Get(9), bytes644.Get(10)};
-						sbyte wavelength = bytes644.Get(3);
+						sbyte[] result = {bytes64.Get(5), bytes64.Get(6), bytes64.Get(7), bytes64.Get(8), bytes64.Get(9), bytes64.Get(10)};
+						sbyte wavelength = bytes64.Get(3);
 
 						wavelengthint = Convert.ToInt32(wavelength); 
 						if(wavelengthint != CurrentWavelength){
@@ -435,10 +435,10 @@ namespace DORREZO
 		public void setWavelength(int newvalue, UsbEndpoint EndpointWrite){
 			try{
 				sbyte newvaluesbyte = Convert.ToSByte (newvalue); // UPM only accepts 0 = 850 1 = 1310 2 = 1490 3 = 1550
-				bytes644.Put(3, newvaluesbyte);
+				bytes64.Put(3, newvaluesbyte);
 				UsbRequest Request1 = new UsbRequest();
 				Request1.Initialize(DORREZOActivity.connection, EndpointWrite);
-				Request1.Queue(bytes644, 64);	
+				Request1.Queue(bytes64, 64);	
 				if(DORREZOActivity.connection.RequestWait() == Request1){
 					Console.WriteLine("Wavelength change request sent");
 				}

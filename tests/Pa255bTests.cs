@@ -25,7 +25,7 @@ namespace DORREZO.Tests
         // The whole 640 x 480 frame scaled to the view: the disk in the middle, the ferrule at the corner.
         static bool LiveFrame(ImageView view)
         {
-            int width = DORREZOActivity.widthInPixels, height = DORREZOActivity.quarterheight;
+            int width = DORREZOActivity.widthInPixels, height = DORREZOActivity.previewHeight;
             if (view.Bitmap?.Width != width || view.Bitmap.Height != height)
                 return false;
             int[] p = Pixels(view.Bitmap);
@@ -97,7 +97,7 @@ namespace DORREZO.Tests
                 Assert.True(App.Until(() => LiveFrame(view)), "the second GetImage receives on UDP 5003 again");
 
                 camera.Picture = Pictures.Jpeg(Pictures.Fibre(320, 240, 48, (330, 250, 6)));
-                int width = DORREZOActivity.widthInPixels, spot = 250 * DORREZOActivity.quarterheight / 480 * width + 330 * width / 640;
+                int width = DORREZOActivity.widthInPixels, spot = 250 * DORREZOActivity.previewHeight / 480 * width + 330 * width / 640;
                 Assert.True(App.Until(() => LiveFrame(view) && (Pixels(view.Bitmap)[spot] & 0xFF) < 100), "the spotted picture is live");
                 camera.Capture();
                 Graded("FAIL", Color.Red);
