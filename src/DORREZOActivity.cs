@@ -92,7 +92,7 @@ namespace DORREZO
         private TextView textResults35;
 
 
-        private System.Drawing.Rectangle zoomedimage = System.Drawing.Rectangle.FromLTRB(32, 24, endpointx, endpointy);
+        private System.Drawing.Rectangle zoomedimage = System.Drawing.Rectangle.FromLTRB(startpointx, startpointy, endpointx, endpointy);
 
 
         private static TextView results;
@@ -198,8 +198,8 @@ namespace DORREZO
 
 
         // Camera Video data
-        ImageProcessor imageProcessor = new ImageProcessor(640, 480);
-        Bitmap bmp = Bitmap.CreateBitmap(640, 480, Bitmap.Config.Argb8888);
+        ImageProcessor imageProcessor = new ImageProcessor(IMG_WIDTH, IMG_HEIGHT);
+        Bitmap bmp = Bitmap.CreateBitmap(IMG_WIDTH, IMG_HEIGHT, Bitmap.Config.Argb8888);
         private ImageView imageView1;
         Image<Gray, Byte> image1;
         Image<Bgr, Byte> image1c;
@@ -1669,8 +1669,7 @@ namespace DORREZO
 
         int ConvertPixelsToDp(float pixelValue)
         {
-            int dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
         public int getwidthinpixels()
@@ -1680,7 +1679,7 @@ namespace DORREZO
 
         public int getheightinpixels()
         {
-            return (int)((double)Resources.DisplayMetrics.HeightPixels / 2);
+            return Resources.DisplayMetrics.HeightPixels / 2;
         }
 
         //USB

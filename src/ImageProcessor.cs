@@ -291,18 +291,18 @@ namespace DORREZO
 				
 				//Determine if core is far enough away from the edges of the image to properly
 				//analyze it for defects. If not, abandon analysis.
-				if ((((int)(core.center.X - (core.radius * (float)3)) <= 0)
-					|| ((int)(core.center.Y - (core.radius * (float)3)) <= 0)
-					|| ((int)(core.center.X - (core.radius * (float)3) + (core.radius * (float)6)) > frameCaptureImage.Width)
-					|| ((int)(core.center.Y - (core.radius * (float)3) + core.radius * (float)6)) > frameCaptureImage.Height))
+				if ((((int)(core.center.X - (core.radius * 3)) <= 0)
+					|| ((int)(core.center.Y - (core.radius * 3)) <= 0)
+					|| ((int)(core.center.X - (core.radius * 3) + (core.radius * 6)) > frameCaptureImage.Width)
+					|| ((int)(core.center.Y - (core.radius * 3) + core.radius * 6)) > frameCaptureImage.Height))
 				{
 
 					//First try to just slightly crop image - to approximately 4.2 core radiuses
 					//(Note: this size was not arrived at by proper statistical analysis)
 					if ((((int)(core.center.X - (core.radius * 2.1)) <= 0)
 						|| ((int)(core.center.Y - (core.radius * 2.1)) <= 0)
-						|| ((int)(core.center.X - (core.radius * 2.1) + (core.radius * (float)4.2)) > frameCaptureImage.Width)
-						|| ((int)(core.center.Y - (core.radius * 2.1) + (core.radius * (float)4.2)) > frameCaptureImage.Height)))
+						|| ((int)(core.center.X - (core.radius * 2.1) + (core.radius * 4.2f)) > frameCaptureImage.Width)
+						|| ((int)(core.center.Y - (core.radius * 2.1) + (core.radius * 4.2f)) > frameCaptureImage.Height)))
 					{
 						// If still too close to the edge, then the core is too close to the
 						// edges to analyze. A better agorithm could be used here, but
@@ -330,7 +330,7 @@ namespace DORREZO
 				else
 				{
 					// Crop a 6r square centred on the cladding. Radius 50 gives 300 by 300.
-					frameCaptureImage = frameCaptureImage.GetSubRect(new Rectangle((int)(core.center.X - (core.radius * (float)3)), (int)(core.center.Y - (core.radius * (float)3)), (int)(core.radius * (float)6), (int)(core.radius * (float)6)));
+					frameCaptureImage = frameCaptureImage.GetSubRect(new Rectangle((int)(core.center.X - (core.radius * 3)), (int)(core.center.Y - (core.radius * 3)), (int)(core.radius * 6), (int)(core.radius * 6)));
 				}
 				
 				Image<Gray, Byte> mySrcImage = new Image<Gray, Byte>(frameCaptureImage.Width, frameCaptureImage.Height);	//used primarily for connected component analysis
@@ -354,7 +354,7 @@ namespace DORREZO
 
 				core.center.Y = mySrcImage.Width / 2;
 
-				PointF pt = new PointF((float)core.center.X, (float)core.center.Y);
+				PointF pt = new PointF(core.center.X, core.center.Y);
 
 				CircleF corefinal = new CircleF(pt, core.radius);
 
@@ -1612,7 +1612,7 @@ namespace DORREZO
 
             int pixvalue = 8;
 
-            rc = new RectF((int)coreX - (int)outerRadius, (int)coreY - (int)outerRadius, (int)coreX + (int)outerRadius, (int)coreY + (int)outerRadius);
+            rc = new RectF(coreX - (int)outerRadius, coreY - (int)outerRadius, coreX + (int)outerRadius, coreY + (int)outerRadius);
 
 
             // Antialiasing and filtering stay off so every pixel carries exactly one section
@@ -1620,7 +1620,7 @@ namespace DORREZO
             Paint paint = new Paint()
             {
                 AntiAlias = false,
-                Color = Color.Argb(255, (int)pixvalue, (int)pixvalue, (int)pixvalue),
+                Color = Color.Argb(255, pixvalue, pixvalue, pixvalue),
                 FilterBitmap = false,
                 StrokeWidth = 1
             };
@@ -1630,8 +1630,8 @@ namespace DORREZO
             // B are equal, so the gray value equals the painted value.
             for (int i = 0; i < MAX_PIE_SECTIONS; i++)
             {
-                paint.Color = Color.Argb(255, (int)pixvalue, (int)pixvalue, (int)pixvalue);
-                canvas.DrawArc(rc, 22.5F * ((float)i), 22.5F, true, paint);
+                paint.Color = Color.Argb(255, pixvalue, pixvalue, pixvalue);
+                canvas.DrawArc(rc, 22.5F * i, 22.5F, true, paint);
                 pixvalue += 8;
             }
 
@@ -1641,9 +1641,9 @@ namespace DORREZO
             {
                 RectF rc2;
 
-                rc2 = new RectF((int)coreX - (int)innerRadius, (int)coreY - (int)innerRadius, (int)coreX + (int)innerRadius, (int)coreY + (int)innerRadius);
+                rc2 = new RectF(coreX - (int)innerRadius, coreY - (int)innerRadius, coreX + (int)innerRadius, coreY + (int)innerRadius);
                 pixvalue = 0;
-                paint.Color = Color.Argb(255, (int)pixvalue, (int)pixvalue, (int)pixvalue);
+                paint.Color = Color.Argb(255, pixvalue, pixvalue, pixvalue);
                 canvas.DrawArc(rc2, 0, 360, true, paint);
             }
 
@@ -1736,7 +1736,7 @@ namespace DORREZO
             {
                 // Mask values 8, 16, ..., 128 map to sections 0 to 15. A value that is not a
                 // nonzero multiple of 8 is logged and falls into section 0.
-                pieSection = (int)(maskPixel / 8 - 1);
+                pieSection = maskPixel / 8 - 1;
             }
             else
             {

@@ -37,8 +37,7 @@ namespace DORREZO
 		int getScale(string filepath){
 			Bitmap bm = BitmapFactory.DecodeFile (filepath);
 			int pixelsWidth = Resources.DisplayMetrics.WidthPixels;
-			int Scale = (int)((pixelsWidth/(double)bm.Width) * 100);
-			return Scale;
+			return (int)((pixelsWidth/(double)bm.Width) * 100);
 		}
 	}
 }

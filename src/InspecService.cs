@@ -161,7 +161,7 @@ namespace DORREZO
                         // keeps the previous frame and nothing is posted.
                         if (result == SUCCESS_LOCAL)
                         {
-                            n = (byte)(255);
+                            n = 255;
                        
                             for (int row = 0; row < IMG_HEIGHT; row++)
                             {

@@ -413,7 +413,7 @@ namespace DORREZO
     {
             highressocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             highressocket.Connect(IPAddress.Parse(System.Environment.GetEnvironmentVariable("DORREZO_WIFI_HOST") ?? "10.10.0.1"), 5556);
-            return (arg);
+            return arg;
     }
     }
 }

@@ -26,7 +26,7 @@ namespace DORREZO
 			base.OnCreate (bundle);
 			SetContentView (Resource.Layout.UPMSettings);
 			try{
-				UsbManager usbManager = (UsbManager)this.GetSystemService ("usb");
+				UsbManager usbManager = (UsbManager)this.GetSystemService (Context.UsbService);
 				// The USB device arrives in the "device" intent extra.
 				UsbDevice device = (UsbDevice)this.Intent.GetParcelableExtra("device");
 				connection = usbManager.OpenDevice (device);
@@ -60,7 +60,7 @@ namespace DORREZO
 			// completes, and otherwise stays open with the interface still claimed. With no
 			// connection opened, they do nothing.
 			FindViewById<Button> (Resource.Id.set850).Click+= (object sender, EventArgs e) => {
-				sbyte newvaluesbyte = Convert.ToSByte (0);
+				sbyte newvaluesbyte = 0;
 				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
@@ -78,7 +78,7 @@ namespace DORREZO
 				}
 			};
 			FindViewById<Button> (Resource.Id.set1310).Click+= (object sender, EventArgs e) => {
-				sbyte newvaluesbyte = Convert.ToSByte (1);
+				sbyte newvaluesbyte = 1;
 				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
@@ -95,7 +95,7 @@ namespace DORREZO
 				}
 			};
 			FindViewById<Button> (Resource.Id.set1490).Click+= (object sender, EventArgs e) => {
-				sbyte newvaluesbyte = Convert.ToSByte (2);
+				sbyte newvaluesbyte = 2;
 				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;
@@ -113,7 +113,7 @@ namespace DORREZO
 			};
 
 			FindViewById<Button> (Resource.Id.set1550).Click+= (object sender, EventArgs e) => {
-				sbyte newvaluesbyte = Convert.ToSByte (3);
+				sbyte newvaluesbyte = 3;
 				bytes64.Put(3, newvaluesbyte);
 				if (connection == null)
 					return;

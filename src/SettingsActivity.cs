@@ -132,7 +132,7 @@ namespace DORREZO
 
 
             //Get the shared preferences interface from app settings, used to store the path folder prefix name
-            ISharedPreferences settings = GetSharedPreferences("report_settings", 0);
+            ISharedPreferences settings = GetSharedPreferences("report_settings", FileCreationMode.Private);
             ISharedPreferencesEditor editor = settings.Edit();
 
             //Initialize UI and button references
